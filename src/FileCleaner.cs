@@ -1,0 +1,13 @@
+using System.IO;
+
+internal static class FileCleaner
+{
+    public static void alq(string path)
+    {
+        if (File.Exists(path))
+        {
+            File.SetAttributes(path, FileAttributes.Normal);
+            File.Delete(path);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.IO;
+using System.Linq;
+
+internal class InstalledVersion
+{
+    public InstalledVersion(FileInfo file)
+    {
+        mmu = VersionParser.iks(File.ReadLines(file.FullName).FirstOrDefault());
+        mmw = file.LastWriteTimeUtc;
+    }
+
+    public Version mmu { get; private set; }
+    public DateTime mmw { get; private set; }
+}

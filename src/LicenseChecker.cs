@@ -1,0 +1,7 @@
+internal static class LicenseChecker
+{
+    public static bool asc()
+    {
+        return ProductInfo.ebg()?.duy() == true;
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Xml.Linq;
+
+internal class LicenseInfo
+{
+    private readonly byte[] mKeyData;
+    private readonly XElement mKey;
+
+    public LicenseInfo(string keyFile)
+    {
+        mKeyData = File.ReadAllBytes(keyFile);
+        mKey = XDocument.Load(new MemoryStream(mKeyData)).Root;
+    }
+
+    public string dvk()
+    {
+        return StringHelpers.ijo((string)mKey.Attribute("kind"));
+    }
+
+    public bool dvh()
+    {
+        return StringHelpers.ijm(dva());
+    }
+
+    public string dva()
+    {
+        return (string)mKey.Attribute("owner");
+    }
+
+    public string dvb()
+    {
+        return (string)mKey.Attribute("email");
+    }
+
+    public bool dve()
+    {
+        return (bool?)mKey.Attribute("trial") ?? false;
+    }
+
+    public DateTime dvd()
+    {
+        return ((DateTime?)mKey.Attribute("date"))?.ToUniversalTime() ?? DateTime.MinValue;
+    }
+
+    public string dvj()
+    {
+        using (SHA1 sha1 = SHA1.Create())
+        {
+            return BitConverter.ToString(sha1.ComputeHash(mKeyData)).Replace("-", "");
+        }
+    }
+
+    // Keys are signed by the maker, and the maker's key is not here: no key can be verified, so none is valid.
+    public bool duy()
+    {
+        return false;
+    }
+}

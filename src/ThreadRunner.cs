@@ -1,0 +1,10 @@
+using System;
+using System.Threading;
+
+internal static class ThreadRunner
+{
+    public static void byn(Action action)
+    {
+        new Thread(() => action()) { IsBackground = false }.Start();
+    }
+}
