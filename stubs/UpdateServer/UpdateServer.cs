@@ -15,7 +15,6 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Web;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -64,10 +63,14 @@ public class UpdateServer
     private void handle(HttpListenerRequest request, HttpListenerResponse response)
     {
         string path = request.Url.AbsolutePath.TrimStart('/');
-        NameValueCollection form;
+        NameValueCollection form = new NameValueCollection();
         using (StreamReader reader = new StreamReader(request.InputStream))
         {
-            form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+            foreach (string field in reader.ReadToEnd().Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = (field + "=").Split('=');
+                form.Add(decode(parts[0]), decode(parts[1]));
+            }
         }
         if (path == Strings.eju(223) && form["cs"] == "1")
         {
@@ -143,6 +146,13 @@ public class UpdateServer
         }
         response.Headers.Add(Strings.eju(143), "attachment; filename=" + Path.GetFileName(package));
         send(response, File.ReadAllBytes(package));
+    }
+
+    // Form fields arrive url-encoded. (System.Web's decoder is not used: under Mono it replaces the
+    // process's configuration, which the tests, running this server in their own process, read.)
+    private static string decode(string text)
+    {
+        return Uri.UnescapeDataString(text.Replace('+', ' '));
     }
 
     private static void sendText(HttpListenerResponse response, string text)
