@@ -320,7 +320,7 @@ internal class UpdateChecker
     {
         if (ShouldSkipFile(fileUpdateInfo, targetDir))
         {
-            return AppPath.aog(targetDir.any(fileUpdateInfo.bpk));
+            return AppPath.aog(targetDir.any(fileUpdateInfo.bpl));
         }
         try
         {
