@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
 using System.Xml.Linq;
 
 internal class LicenseInfo
@@ -46,10 +45,7 @@ internal class LicenseInfo
 
     public string dvj()
     {
-        using (SHA1 sha1 = SHA1.Create())
-        {
-            return BitConverter.ToString(sha1.ComputeHash(mKeyData)).Replace("-", "");
-        }
+        return UpdateChecker.GetSha1Hash(mKeyData);
     }
 
     // Keys are signed by the maker, and the maker's key is not here: no key can be verified, so none is valid.

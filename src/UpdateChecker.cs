@@ -1404,7 +1404,7 @@ internal class UpdateChecker
         return string.Empty;
     }
 
-    private static string GetSha1Hash(byte[] data)
+    internal static string GetSha1Hash(byte[] data)
     {
         if (data == null)
             return string.Empty;
