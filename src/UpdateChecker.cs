@@ -63,7 +63,7 @@ internal class UpdateChecker
 
     private string requestLatestVersion(string currentLanguageCode, out NameValueCollection postParams)
     {
-        string language = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+        string language = currentLanguageCode;
         if (AppConstants.dsa())
         {
             language = Strings.eju(157);
@@ -714,8 +714,10 @@ internal class UpdateChecker
                     SaveDownloadedPackage(result.Content, result.FileName);
                 }
             }
-            catch (WebException)
+            catch (WebException webEx)
             {
+                Logger.iko("WebExcept " + webEx.Message + " by downloading of the new version");
+                SaveCompleted?.Invoke(false);
             }
             catch (Exception ex)
             {
@@ -914,7 +916,7 @@ internal class UpdateChecker
                             {
                                 entryStream.CopyTo(target);
                             }
-                            File.SetLastAccessTimeUtc(targetPath, entry.LastWriteTime.UtcDateTime);
+                            File.SetLastWriteTimeUtc(targetPath, entry.LastWriteTime.UtcDateTime);
                         }
                     }
                 }
