@@ -20,7 +20,7 @@ internal static class AppConstants
 
     public static bool dsa()
     {
-        for (CultureInfo culture = CultureInfo.CurrentUICulture; StringHelpers.ijm(culture.Name); culture = culture.Parent)
+        for (CultureInfo culture = CultureInfo.CurrentUICulture; StringHelpers.IsNotNullOrEmpty(culture.Name); culture = culture.Parent)
         {
             if (dsg(culture.EnglishName) != null || dsg(culture.Name) != null)
             {

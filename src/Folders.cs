@@ -20,6 +20,6 @@ internal static class Folders
 
     public static string lut
     {
-        get { return VersionParser.ikr(lus); }
+        get { return VersionParser.ToText(lus); }
     }
 }

@@ -6,7 +6,7 @@ internal class InstalledVersion
 {
     public InstalledVersion(FileInfo file)
     {
-        mmu = VersionParser.iks(File.ReadLines(file.FullName).FirstOrDefault());
+        mmu = VersionParser.Parse(File.ReadLines(file.FullName).FirstOrDefault());
         mmw = file.LastWriteTimeUtc;
     }
 

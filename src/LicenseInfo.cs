@@ -15,12 +15,12 @@ internal class LicenseInfo
 
     public string dvk()
     {
-        return StringHelpers.ijo((string)mKey.Attribute("kind"));
+        return StringHelpers.EmptyIfNull((string)mKey.Attribute("kind"));
     }
 
     public bool dvh()
     {
-        return StringHelpers.ijm(dva());
+        return StringHelpers.IsNotNullOrEmpty(dva());
     }
 
     public string dva()

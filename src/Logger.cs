@@ -5,22 +5,22 @@ internal class Logger
 {
     public static readonly Logger ikd = new Logger();
 
-    public static void iko(string text)
+    public static void Error(string text)
     {
         write("ERROR", text);
     }
 
-    public static void ikm(string text)
+    public static void Warning(string text)
     {
         write("WARN", text);
     }
 
-    public static void ikh(string text)
+    public static void Info(string text)
     {
         write("INFO", text);
     }
 
-    public static void ikn(Exception ex, string text)
+    public static void Error(Exception ex, string text)
     {
         write("ERROR", text + " " + ex.Message);
     }

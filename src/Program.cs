@@ -23,7 +23,7 @@ internal static class Program
             {
                 return;
             }
-            Console.WriteLine(checker.NewVersionText ?? VersionParser.ikr(checker.NewVersion));
+            Console.WriteLine(checker.NewVersionText ?? VersionParser.ToText(checker.NewVersion));
             checker.ReleaseNotes.ForEach(Console.WriteLine);
             if (checker.TryFindDownloadedPackage())
             {

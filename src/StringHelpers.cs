@@ -2,32 +2,32 @@ using System;
 
 internal static class StringHelpers
 {
-    public static bool ijl(string text)
+    public static bool IsNullOrEmpty(string text)
     {
         return string.IsNullOrEmpty(text);
     }
 
-    public static bool ijm(string text)
+    public static bool IsNotNullOrEmpty(string text)
     {
         return !string.IsNullOrEmpty(text);
     }
 
-    public static bool ijn(string text)
+    public static bool IsNullOrWhiteSpace(string text)
     {
         return string.IsNullOrWhiteSpace(text);
     }
 
-    public static string ijo(string text)
+    public static string EmptyIfNull(string text)
     {
         return text ?? "";
     }
 
-    public static string ijp(string text)
+    public static string Trim(string text)
     {
         return text?.Trim();
     }
 
-    public static bool ijv(string a, string b)
+    public static bool EqualsIgnoreCase(string a, string b)
     {
         return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
     }

@@ -3,7 +3,7 @@ using System.Threading;
 
 internal static class ThreadRunner
 {
-    public static void byn(Action action)
+    public static void Start(Action action)
     {
         new Thread(() => action()) { IsBackground = false }.Start();
     }

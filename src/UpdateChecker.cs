@@ -85,7 +85,7 @@ internal class UpdateChecker
     {
         string languageCode = currentLanguageCode;
         object histForReq = tag;
-        ThreadRunner.byn(() =>
+        ThreadRunner.Start(() =>
         {
             string text = null;
             try
@@ -95,11 +95,11 @@ internal class UpdateChecker
             }
             catch (WebException webEx)
             {
-                Logger.iko("WebExcept " + webEx.Message + " in RequestHistory");
+                Logger.Error("WebExcept " + webEx.Message + " in RequestHistory");
             }
             catch (Exception ex)
             {
-                Logger.iko("Error " + ex.Message + " in RequestHistory");
+                Logger.Error("Error " + ex.Message + " in RequestHistory");
             }
             if (text != null)
             {
@@ -115,7 +115,7 @@ internal class UpdateChecker
     public void FetchGuidList(string currentLanguageCode)
     {
         string languageCode = currentLanguageCode;
-        ThreadRunner.byn(() =>
+        ThreadRunner.Start(() =>
         {
             try
             {
@@ -137,7 +137,7 @@ internal class UpdateChecker
 
     public void CheckForUpdate()
     {
-        ThreadRunner.byn(() =>
+        ThreadRunner.Start(() =>
         {
             try
             {
@@ -173,18 +173,18 @@ internal class UpdateChecker
             }
             catch (WebException webex)
             {
-                Logger.iko(Strings.eju(11) + webex.Message + Strings.eju(237));
+                Logger.Error(Strings.eju(11) + webex.Message + Strings.eju(237));
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(237));
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(237));
             }
         });
     }
 
     private static UpdateInfo ParseUpdateInfo(string updateInfoXml)
     {
-        if (!StringHelpers.ijn(updateInfoXml))
+        if (!StringHelpers.IsNullOrWhiteSpace(updateInfoXml))
         {
             try
             {
@@ -192,7 +192,7 @@ internal class UpdateChecker
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(165));
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(165));
             }
         }
         return null;
@@ -230,7 +230,7 @@ internal class UpdateChecker
                     {
                         if (File.Exists(AppPath.aog(filePath)))
                         {
-                            if (StringHelpers.ijl(file.bpp) || file.bpp.Equals(GetFileSha1(AppPath.aog(filePath)), StringComparison.OrdinalIgnoreCase))
+                            if (StringHelpers.IsNullOrEmpty(file.bpp) || file.bpp.Equals(GetFileSha1(AppPath.aog(filePath)), StringComparison.OrdinalIgnoreCase))
                             {
                                 File.Delete(AppPath.aog(filePath));
                             }
@@ -239,7 +239,7 @@ internal class UpdateChecker
                 }
                 catch (Exception ex)
                 {
-                    Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(166));
+                    Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(166));
                 }
             }
         }
@@ -253,7 +253,7 @@ internal class UpdateChecker
             return;
         }
         LicenseInfo license = ProductInfo.ebg();
-        if (license != null && StringHelpers.ijv(license.dvj(), keyFileInfo.bpp))
+        if (license != null && StringHelpers.EqualsIgnoreCase(license.dvj(), keyFileInfo.bpp))
         {
             return;
         }
@@ -275,7 +275,7 @@ internal class UpdateChecker
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(167));
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(167));
             }
         }
     }
@@ -295,15 +295,15 @@ internal class UpdateChecker
                 return true;
             }
             string hash = GetFileSha1(AppPath.aog(filePath));
-            if (StringHelpers.ijl(hash))
+            if (StringHelpers.IsNullOrEmpty(hash))
             {
                 return false;
             }
-            if (StringHelpers.ijm(fileUpdateInfo.bpp) && hash.Equals(fileUpdateInfo.bpp, StringComparison.OrdinalIgnoreCase))
+            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.bpp) && hash.Equals(fileUpdateInfo.bpp, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (StringHelpers.ijm(fileUpdateInfo.bpv) && !hash.Equals(fileUpdateInfo.bpv, StringComparison.OrdinalIgnoreCase))
+            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.bpv) && !hash.Equals(fileUpdateInfo.bpv, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -311,7 +311,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.ikn(ex, Strings.eju(168));
+            Logger.Error(ex, Strings.eju(168));
             return false;
         }
     }
@@ -334,7 +334,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.ikn(ex, Strings.eju(169));
+            Logger.Error(ex, Strings.eju(169));
         }
         return null;
     }
@@ -367,7 +367,7 @@ internal class UpdateChecker
                 culture = culture.Parent;
                 uiCulture = uiCulture.Parent;
                 depth--;
-            } while (depth > 0 && StringHelpers.ijm(culture.Name) && StringHelpers.ijm(uiCulture.Name));
+            } while (depth > 0 && StringHelpers.IsNotNullOrEmpty(culture.Name) && StringHelpers.IsNotNullOrEmpty(uiCulture.Name));
 
             FileUpdateInfo[] matchingFiles = langFiles
                 .Select(f => new NamedFile<string, FileUpdateInfo>(Path.GetFileNameWithoutExtension(f.bpk), f))
@@ -396,11 +396,11 @@ internal class UpdateChecker
         {
             return false;
         }
-        Logger.ikh(Strings.eju(170) + fileUpdateInfo.bpk);
+        Logger.Info(Strings.eju(170) + fileUpdateInfo.bpk);
         FileInfo current = AppConstants.mmy;
         if (current != null && current.Exists && current.LastWriteTimeUtc >= fileUpdateInfo.bpq)
         {
-            Logger.ikh(string.Format(Strings.eju(171), fileUpdateInfo.bpk, current.LastWriteTimeUtc, fileUpdateInfo.bpq));
+            Logger.Info(string.Format(Strings.eju(171), fileUpdateInfo.bpk, current.LastWriteTimeUtc, fileUpdateInfo.bpq));
             return false;
         }
         AppPath targetDir = AppPaths.lwm;
@@ -411,7 +411,7 @@ internal class UpdateChecker
                 targetDir = Folders.lur;
             }
         }
-        Logger.ikh(string.Format(Strings.eju(172), targetDir));
+        Logger.Info(string.Format(Strings.eju(172), targetDir));
         try
         {
             DownloadFileTo(fileUpdateInfo, targetDir);
@@ -419,7 +419,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(173));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(173));
         }
         return true;
     }
@@ -444,7 +444,7 @@ internal class UpdateChecker
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(173));
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(173));
             }
         }
         return false;
@@ -495,7 +495,7 @@ internal class UpdateChecker
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(175));
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(175));
             }
         }
     }
@@ -518,15 +518,15 @@ internal class UpdateChecker
         try
         {
             DownloadResult result = PostForFile(url, postParams);
-            if (result.Content != null && result.Content.Length == fileUpdateInfo.bpo && StringHelpers.ijm(result.FileName)
-                && StringHelpers.ijv(GetSha1Hash(result.Content), fileUpdateInfo.bpp))
+            if (result.Content != null && result.Content.Length == fileUpdateInfo.bpo && StringHelpers.IsNotNullOrEmpty(result.FileName)
+                && StringHelpers.EqualsIgnoreCase(GetSha1Hash(result.Content), fileUpdateInfo.bpp))
             {
                 return new DownloadResult(result.Content, result.FileName ?? fileUpdateInfo.bpk);
             }
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(178));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(178));
         }
         return null;
     }
@@ -555,7 +555,7 @@ internal class UpdateChecker
                     }
                     catch (Exception ex)
                     {
-                        Logger.ikm(Strings.eju(11) + ex.Message);
+                        Logger.Warning(Strings.eju(11) + ex.Message);
                     }
                 }
             }
@@ -563,7 +563,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(180));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(180));
         }
     }
 
@@ -578,7 +578,7 @@ internal class UpdateChecker
         {
             versionPrefix = Strings.eju(182);
         }
-        if (StringHelpers.ijm(text))
+        if (StringHelpers.IsNotNullOrEmpty(text))
         {
             string[] lines = text.Split(new[] { Strings.eju(183), "\n" }, StringSplitOptions.None);
             char[] separators = { ' ' };
@@ -591,14 +591,14 @@ internal class UpdateChecker
                     {
                         try
                         {
-                            Version version = VersionParser.iks(parts[1]);
+                            Version version = VersionParser.Parse(parts[1]);
                             if (version != null && version <= currentVersion)
                             {
                                 break;
                             }
                             if (newVersion == null)
                             {
-                                if (autoCheckForUpdate && VersionParser.ikr(version) == AppPaths.lwo.bzh)
+                                if (autoCheckForUpdate && VersionParser.ToText(version) == AppPaths.lwo.bzh)
                                 {
                                     break;
                                 }
@@ -612,7 +612,7 @@ internal class UpdateChecker
                         }
                         catch (Exception ex)
                         {
-                            Logger.iko(string.Concat(Strings.eju(11), ex.Message, Strings.eju(184)));
+                            Logger.Error(string.Concat(Strings.eju(11), ex.Message, Strings.eju(184)));
                         }
                     }
                 }
@@ -644,10 +644,10 @@ internal class UpdateChecker
                 try
                 {
                     start += Strings.eju(185).Length;
-                    Version version = VersionParser.iks(text.Substring(start, end - start));
+                    Version version = VersionParser.Parse(text.Substring(start, end - start));
                     if (version != null && version > currentVersion)
                     {
-                        if (!autoCheckForUpdate || VersionParser.ikr(version) != AppPaths.lwo.bzh)
+                        if (!autoCheckForUpdate || VersionParser.ToText(version) != AppPaths.lwo.bzh)
                         {
                             newVersion = version;
                             notes.Add(text);
@@ -656,7 +656,7 @@ internal class UpdateChecker
                 }
                 catch (Exception ex)
                 {
-                    Logger.iko(string.Concat(Strings.eju(11), ex.Message, Strings.eju(186)));
+                    Logger.Error(string.Concat(Strings.eju(11), ex.Message, Strings.eju(186)));
                 }
             }
         }
@@ -679,7 +679,7 @@ internal class UpdateChecker
             return false;
         }
         string[] versionDirs = Directory.GetDirectories(updatesDir);
-        string versionName = VersionParser.ikr(NewVersion);
+        string versionName = VersionParser.ToText(NewVersion);
         string versionDir = versionDirs.FirstOrDefault(dir => Path.GetFileName(dir) == versionName);
         if (versionDir == null)
         {
@@ -704,7 +704,7 @@ internal class UpdateChecker
             packageType = Strings.eju(23);
         }
         string url = string.Format(Strings.eju(188), mServerUrl, packageType, ProductInfo.mof, Environment.Version);
-        ThreadRunner.byn(() =>
+        ThreadRunner.Start(() =>
         {
             try
             {
@@ -716,12 +716,12 @@ internal class UpdateChecker
             }
             catch (WebException webEx)
             {
-                Logger.iko("WebExcept " + webEx.Message + " by downloading of the new version");
+                Logger.Error("WebExcept " + webEx.Message + " by downloading of the new version");
                 SaveCompleted?.Invoke(false);
             }
             catch (Exception ex)
             {
-                Logger.iko("Error " + ex.Message + " by downloading of the new version");
+                Logger.Error("Error " + ex.Message + " by downloading of the new version");
             }
         });
     }
@@ -733,11 +733,11 @@ internal class UpdateChecker
             return;
         }
         AppPath targetDir = AppPath.aop().any(Strings.eju(174));
-        if (!StringHelpers.ijl(filename))
+        if (!StringHelpers.IsNullOrEmpty(filename))
         {
             filename = Path.GetFileName(filename.Replace('/', Path.DirectorySeparatorChar));
         }
-        if (StringHelpers.ijl(filename))
+        if (StringHelpers.IsNullOrEmpty(filename))
         {
             return;
         }
@@ -746,7 +746,7 @@ internal class UpdateChecker
         {
             if (NewVersion != null)
             {
-                targetDir = targetDir.any(VersionParser.ikr(NewVersion));
+                targetDir = targetDir.any(VersionParser.ToText(NewVersion));
             }
             Directory.CreateDirectory(AppPath.aog(targetDir));
             string filePath = AppPath.aog(targetDir.any(filename));
@@ -774,7 +774,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(190));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(190));
         }
         SaveCompleted?.Invoke(saved);
     }
@@ -797,7 +797,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.ikh(Strings.eju(11) + ex.Message + Strings.eju(191));
+            Logger.Info(Strings.eju(11) + ex.Message + Strings.eju(191));
         }
         return false;
     }
@@ -812,7 +812,7 @@ internal class UpdateChecker
             }
             catch (Exception ex)
             {
-                Logger.iko(string.Format(Strings.eju(192), ex.Message, dir));
+                Logger.Error(string.Format(Strings.eju(192), ex.Message, dir));
             }
             foreach (FileInfo file in dir.GetFiles())
             {
@@ -822,7 +822,7 @@ internal class UpdateChecker
                 }
                 catch (Exception ex)
                 {
-                    Logger.iko(string.Format(Strings.eju(193), ex.Message, file));
+                    Logger.Error(string.Format(Strings.eju(193), ex.Message, file));
                 }
             }
             foreach (DirectoryInfo subDir in dir.GetDirectories())
@@ -874,7 +874,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(197));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(197));
         }
     }
 
@@ -906,7 +906,7 @@ internal class UpdateChecker
                         string targetPath = Path.GetFullPath(Path.Combine(dataFolder, entry.FullName));
                         if (!targetPath.StartsWith(dataRoot, StringComparison.OrdinalIgnoreCase))
                         {
-                            Logger.iko(Strings.eju(11) + entry.FullName + Strings.eju(198));
+                            Logger.Error(Strings.eju(11) + entry.FullName + Strings.eju(198));
                             continue;
                         }
                         using (Stream entryStream = entry.Open())
@@ -926,7 +926,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.ikn(ex, Strings.eju(198));
+            Logger.Error(ex, Strings.eju(198));
             OnErrorOccurred(ex.Message);
             RestoreBackup(false);
         }
@@ -934,13 +934,13 @@ internal class UpdateChecker
         {
             try
             {
-                string packageDir = StringHelpers.ijo(Path.GetDirectoryName(zipPackage));
+                string packageDir = StringHelpers.EmptyIfNull(Path.GetDirectoryName(zipPackage));
                 ResetAttributes(new DirectoryInfo(packageDir));
                 Directory.Delete(packageDir, true);
             }
             catch (Exception ex)
             {
-                Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(199) + zipPackage);
+                Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(199) + zipPackage);
             }
         }
         return extracted;
@@ -1117,7 +1117,7 @@ internal class UpdateChecker
                     }
                     catch (Exception ex)
                     {
-                        Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(200));
+                        Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(200));
                     }
                 }
             }
@@ -1141,8 +1141,8 @@ internal class UpdateChecker
                         {
                             continue;
                         }
-                        tmpPostfix = StringHelpers.ijo(streamNames.FirstOrDefault(name => name.EndsWith(mGuidStreamSuffix)));
-                        if (StringHelpers.ijl(tmpPostfix))
+                        tmpPostfix = StringHelpers.EmptyIfNull(streamNames.FirstOrDefault(name => name.EndsWith(mGuidStreamSuffix)));
+                        if (StringHelpers.IsNullOrEmpty(tmpPostfix))
                         {
                             continue;
                         }
@@ -1168,7 +1168,7 @@ internal class UpdateChecker
                 }
                 catch (Exception ex)
                 {
-                    Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(201));
+                    Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(201));
                 }
             }
         }
@@ -1202,7 +1202,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(11) + ex.Message + Strings.eju(206));
+            Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(206));
         }
         return tmpPreLocList;
     }
@@ -1230,7 +1230,7 @@ internal class UpdateChecker
                 }
                 catch (Exception ex)
                 {
-                    Logger.iko(string.Concat(Strings.eju(11), ex.Message, Strings.eju(207)));
+                    Logger.Error(string.Concat(Strings.eju(11), ex.Message, Strings.eju(207)));
                 }
             }
             bool changed = false;
@@ -1246,7 +1246,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(string.Concat(Strings.eju(11), ex.Message, Strings.eju(207)));
+            Logger.Error(string.Concat(Strings.eju(11), ex.Message, Strings.eju(207)));
         }
     }
 
@@ -1273,7 +1273,7 @@ internal class UpdateChecker
         }
         catch (Exception ex)
         {
-            Logger.iko(Strings.eju(212) + ex.Message);
+            Logger.Error(Strings.eju(212) + ex.Message);
         }
         licenseInitialized = true;
         return licenseInitialized;
@@ -1301,7 +1301,7 @@ internal class UpdateChecker
             WebHeaderCollection hdrs = wc.ResponseHeaders;
             string filename = null;
             if (hdrs != null)
-                filename = StringHelpers.ijo(hdrs.Get(Strings.eju(143)))
+                filename = StringHelpers.EmptyIfNull(hdrs.Get(Strings.eju(143)))
                     .Split(';').Select(s => s.Trim()).Where(s => s.StartsWith("filename="))
                     .Select(s => s.Replace("filename=", "")).FirstOrDefault();
 
@@ -1342,7 +1342,7 @@ internal class UpdateChecker
 
         if (responseHeaders != null)
         {
-            string contentType = StringHelpers.ijo(responseHeaders[Strings.eju(213)]);
+            string contentType = StringHelpers.EmptyIfNull(responseHeaders[Strings.eju(213)]);
             if (contentType.StartsWith(Strings.eju(214)))
             {
                 string charset = contentType.Split(';')
@@ -1389,7 +1389,7 @@ internal class UpdateChecker
         {
             return null;
         }
-        return StringHelpers.ijp(guidAttrib.Value);
+        return StringHelpers.Trim(guidAttrib.Value);
     }
 
     private static string GetFileSha1(string fileName)
@@ -1497,7 +1497,7 @@ internal class UpdateChecker
 
     public static void SendPendingErrorReport()
     {
-        if (StringHelpers.ijm(AppPaths.lwo.bzf) && !AppPaths.lwo.bzd)
+        if (StringHelpers.IsNotNullOrEmpty(AppPaths.lwo.bzf) && !AppPaths.lwo.bzd)
         {
             try
             {

@@ -3,13 +3,13 @@ using System.Text.RegularExpressions;
 
 internal static class VersionParser
 {
-    public static Version iks(string text)
+    public static Version Parse(string text)
     {
-        Match match = Regex.Match(StringHelpers.ijo(text), @"\d+(\.\d+){1,3}");
+        Match match = Regex.Match(StringHelpers.EmptyIfNull(text), @"\d+(\.\d+){1,3}");
         return match.Success ? new Version(match.Value) : null;
     }
 
-    public static string ikr(Version version)
+    public static string ToText(Version version)
     {
         return version?.ToString();
     }
