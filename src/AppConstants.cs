@@ -32,7 +32,7 @@ internal static class AppConstants
 
     private static FileInfo findFile(string fileName)
     {
-        FileInfo file = new FileInfo(AppPath.aog(Folders.lur.any(fileName)));
-        return file.Exists ? file : new FileInfo(AppPath.aog(AppPaths.lwm.any(fileName)));
+        FileInfo file = new FileInfo(AppPath.ToText(Folders.DataFolder.Combine(fileName)));
+        return file.Exists ? file : new FileInfo(AppPath.ToText(AppPaths.ProgramFolder.Combine(fileName)));
     }
 }

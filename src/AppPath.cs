@@ -10,32 +10,32 @@ internal class AppPath
         mPath = path;
     }
 
-    public static AppPath aoh(string path)
+    public static AppPath Create(string path)
     {
         return new AppPath(path);
     }
 
-    public static string aog(AppPath path)
+    public static string ToText(AppPath path)
     {
         return path.mPath;
     }
 
-    public static AppPath aop()
+    public static AppPath LocalFolder()
     {
         return new AppPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProductInfo.mof));
     }
 
-    public AppPath any(string name)
+    public AppPath Combine(string name)
     {
         return new AppPath(Path.Combine(mPath, name));
     }
 
-    public AppPath aob()
+    public AppPath GetName()
     {
         return new AppPath(Path.GetFileName(mPath));
     }
 
-    public bool aoq(AppPath other)
+    public bool IsSamePath(AppPath other)
     {
         char[] separators = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
         return Path.GetFullPath(mPath).TrimEnd(separators) == Path.GetFullPath(other.mPath).TrimEnd(separators);

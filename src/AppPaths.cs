@@ -2,16 +2,16 @@ using System.IO;
 
 internal static class AppPaths
 {
-    public static AppPath lwm = AppPath.aoh(Path.GetDirectoryName(typeof(AppPaths).Assembly.Location));
+    public static AppPath ProgramFolder = AppPath.Create(Path.GetDirectoryName(typeof(AppPaths).Assembly.Location));
     public static readonly UserSettings lwo = new UserSettings();
 
-    public static bool caz()
+    public static bool RunsFromDataFolder()
     {
-        return lwm.aoq(Folders.lur);
+        return ProgramFolder.IsSamePath(Folders.DataFolder);
     }
 
-    public static string cbb()
+    public static string GuidFilePath()
     {
-        return AppPath.aog(Folders.lur.any(Strings.eju(154)));
+        return AppPath.ToText(Folders.DataFolder.Combine(Strings.eju(154)));
     }
 }

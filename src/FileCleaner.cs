@@ -2,7 +2,7 @@ using System.IO;
 
 internal static class FileCleaner
 {
-    public static void alq(string path)
+    public static void Delete(string path)
     {
         if (File.Exists(path))
         {

@@ -3,13 +3,13 @@ using System.IO;
 
 internal static class FileSearch
 {
-    public static IEnumerable<string> ihe(string folder, string pattern)
+    public static IEnumerable<string> GetFiles(string folder, string pattern)
     {
         return Directory.Exists(folder) ? Directory.GetFiles(folder, pattern) : new string[0];
     }
 
-    public static IEnumerable<string> ihd(string folder)
+    public static IEnumerable<string> GetAllFiles(string folder)
     {
-        return ihe(folder, "*");
+        return GetFiles(folder, "*");
     }
 }

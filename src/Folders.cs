@@ -3,23 +3,23 @@ using System.IO;
 
 internal static class Folders
 {
-    public static AppPath lur
+    public static AppPath DataFolder
     {
         get
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ProductInfo.mof);
             Directory.CreateDirectory(folder);
-            return AppPath.aoh(folder);
+            return AppPath.Create(folder);
         }
     }
 
-    public static Version lus
+    public static Version ProgramVersion
     {
         get { return typeof(Folders).Assembly.GetName().Version; }
     }
 
-    public static string lut
+    public static string ProgramVersionText
     {
-        get { return VersionParser.ToText(lus); }
+        get { return VersionParser.ToText(ProgramVersion); }
     }
 }

@@ -7,7 +7,7 @@ internal static class GuidFileReader
 {
     // A file's data streams: "" for the file itself, then, as streams are kept on Linux, the rest of the
     // name of each sibling file whose name extends the file's name.
-    public static List<string> avq(string path)
+    public static List<string> GetStreamNames(string path)
     {
         string fileName = Path.GetFileName(path);
         List<string> streams = new List<string> { "" };

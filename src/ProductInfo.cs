@@ -9,7 +9,7 @@ internal static class ProductInfo
 
     public static LicenseInfo ebg()
     {
-        string keyFile = Directory.GetFiles(AppPath.aog(AppPaths.lwm), "*.key").FirstOrDefault();
+        string keyFile = Directory.GetFiles(AppPath.ToText(AppPaths.ProgramFolder), "*.key").FirstOrDefault();
         return keyFile == null ? null : new LicenseInfo(keyFile);
     }
 }

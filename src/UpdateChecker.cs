@@ -73,7 +73,7 @@ internal class UpdateChecker
             { Strings.eju(158), language },
             { Strings.eju(159), Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName },
             { Strings.eju(160), ProductInfo.mof },
-            { Strings.eju(161), Folders.lut },
+            { Strings.eju(161), Folders.ProgramVersionText },
             { Strings.eju(162), Environment.Version.ToString() },
             { Strings.eju(163), Environment.OSVersion.Version.ToString() },
             { Strings.eju(164), RuntimeInformation.FrameworkDescription }
@@ -145,7 +145,7 @@ internal class UpdateChecker
                 {
                     [Strings.eju(176)] = GetAssemblyGuid(),
                     [Strings.eju(160)] = ProductInfo.mof,
-                    [Strings.eju(161)] = Folders.lut,
+                    [Strings.eju(161)] = Folders.ProgramVersionText,
                     [Strings.eju(162)] = Environment.Version.ToString(),
                     [Strings.eju(163)] = Environment.OSVersion.Version.ToString(),
                     [Strings.eju(164)] = RuntimeInformation.FrameworkDescription
@@ -215,8 +215,8 @@ internal class UpdateChecker
     {
         PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>[] targets =
         {
-            new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(AppPaths.lwm, FileUpdateInfo.FileTargetKind.Application),
-            new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(Folders.lur, FileUpdateInfo.FileTargetKind.Data)
+            new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(AppPaths.ProgramFolder, FileUpdateInfo.FileTargetKind.Application),
+            new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(Folders.DataFolder, FileUpdateInfo.FileTargetKind.Data)
         };
         FileUpdateInfo.FileTargetKind anyTarget = FileUpdateInfo.FileTargetKind.Any;
         foreach (FileUpdateInfo file in availableUpdateInfo.lvl.Where(f => f.bps).ToArray())
@@ -225,14 +225,14 @@ internal class UpdateChecker
             {
                 try
                 {
-                    AppPath filePath = target.Path.any(file.bpk);
+                    AppPath filePath = target.Path.Combine(file.bpk);
                     if (file.bpx == anyTarget || file.bpx == target.Type)
                     {
-                        if (File.Exists(AppPath.aog(filePath)))
+                        if (File.Exists(AppPath.ToText(filePath)))
                         {
-                            if (StringHelpers.IsNullOrEmpty(file.bpp) || file.bpp.Equals(GetFileSha1(AppPath.aog(filePath)), StringComparison.OrdinalIgnoreCase))
+                            if (StringHelpers.IsNullOrEmpty(file.bpp) || file.bpp.Equals(GetFileSha1(AppPath.ToText(filePath)), StringComparison.OrdinalIgnoreCase))
                             {
-                                File.Delete(AppPath.aog(filePath));
+                                File.Delete(AppPath.ToText(filePath));
                             }
                         }
                     }
@@ -257,7 +257,7 @@ internal class UpdateChecker
         {
             return;
         }
-        AppPath targetDir = AppPaths.lwm;
+        AppPath targetDir = AppPaths.ProgramFolder;
         if (ShouldSkipFile(keyFileInfo, targetDir))
         {
             return;
@@ -284,8 +284,8 @@ internal class UpdateChecker
     {
         try
         {
-            AppPath filePath = targetDir.any(fileUpdateInfo.bpl);
-            FileInfo existing = new FileInfo(AppPath.aog(filePath));
+            AppPath filePath = targetDir.Combine(fileUpdateInfo.bpl);
+            FileInfo existing = new FileInfo(AppPath.ToText(filePath));
             if (!existing.Exists)
             {
                 return fileUpdateInfo.bpu;
@@ -294,7 +294,7 @@ internal class UpdateChecker
             {
                 return true;
             }
-            string hash = GetFileSha1(AppPath.aog(filePath));
+            string hash = GetFileSha1(AppPath.ToText(filePath));
             if (StringHelpers.IsNullOrEmpty(hash))
             {
                 return false;
@@ -320,14 +320,14 @@ internal class UpdateChecker
     {
         if (ShouldSkipFile(fileUpdateInfo, targetDir))
         {
-            return AppPath.aog(targetDir.any(fileUpdateInfo.bpl));
+            return AppPath.ToText(targetDir.Combine(fileUpdateInfo.bpl));
         }
         try
         {
             DownloadResult result = RequestFile(fileUpdateInfo);
             if (result != null)
             {
-                string filePath = AppPath.aog(targetDir.any(fileUpdateInfo.bpl));
+                string filePath = AppPath.ToText(targetDir.Combine(fileUpdateInfo.bpl));
                 File.WriteAllBytes(filePath, result.Content);
                 return filePath;
             }
@@ -403,12 +403,12 @@ internal class UpdateChecker
             Logger.Info(string.Format(Strings.eju(171), fileUpdateInfo.bpk, current.LastWriteTimeUtc, fileUpdateInfo.bpq));
             return false;
         }
-        AppPath targetDir = AppPaths.lwm;
-        if (CanWriteToDataFolder() && AppPaths.caz())
+        AppPath targetDir = AppPaths.ProgramFolder;
+        if (CanWriteToDataFolder() && AppPaths.RunsFromDataFolder())
         {
             if (fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Any)
             {
-                targetDir = Folders.lur;
+                targetDir = Folders.DataFolder;
             }
         }
         Logger.Info(string.Format(Strings.eju(172), targetDir));
@@ -429,12 +429,12 @@ internal class UpdateChecker
         InstalledVersion installed = AppConstants.dsg(Path.GetFileNameWithoutExtension(fileUpdateInfo.bpk));
         if (installed?.mmu == null || installed.mmu < ParseVersion(fileUpdateInfo.bpn) || installed.mmw < fileUpdateInfo.bpq)
         {
-            AppPath targetDir = AppPaths.lwm;
-            if (CanWriteToDataFolder() && AppPaths.caz())
+            AppPath targetDir = AppPaths.ProgramFolder;
+            if (CanWriteToDataFolder() && AppPaths.RunsFromDataFolder())
             {
                 if (fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Any)
                 {
-                    targetDir = Folders.lur;
+                    targetDir = Folders.DataFolder;
                 }
             }
             try
@@ -460,14 +460,14 @@ internal class UpdateChecker
             .ToArray();
         foreach (FileUpdateInfo file in otherFiles)
         {
-            AppPath targetDir = AppPaths.lwm;
+            AppPath targetDir = AppPaths.ProgramFolder;
             if (file.bpx == FileUpdateInfo.FileTargetKind.Data)
             {
                 if (!CanWriteToDataFolder())
                 {
                     continue;
                 }
-                targetDir = Folders.lur;
+                targetDir = Folders.DataFolder;
             }
             DownloadFileTo(file, targetDir);
         }
@@ -475,7 +475,7 @@ internal class UpdateChecker
 
     private void UpdateInstallPackage(UpdateInfo availableUpdateInfo)
     {
-        if (availableUpdateInfo.lvj != null && ParseVersion(availableUpdateInfo.lvj.bpn) > Folders.lus && availableUpdateInfo.lvj.bpt)
+        if (availableUpdateInfo.lvj != null && ParseVersion(availableUpdateInfo.lvj.bpn) > Folders.ProgramVersion && availableUpdateInfo.lvj.bpt)
         {
             if (!CanWriteToDataFolder())
             {
@@ -483,14 +483,14 @@ internal class UpdateChecker
             }
             try
             {
-                AppPath updatesDir = AppPath.aop().any(Strings.eju(174));
-                AppPath versionDir = updatesDir.any(availableUpdateInfo.lvj.bpn);
-                Directory.CreateDirectory(AppPath.aog(versionDir));
+                AppPath updatesDir = AppPath.LocalFolder().Combine(Strings.eju(174));
+                AppPath versionDir = updatesDir.Combine(availableUpdateInfo.lvj.bpn);
+                Directory.CreateDirectory(AppPath.ToText(versionDir));
                 string package = DownloadFileTo(availableUpdateInfo.lvj, versionDir);
                 ExtractZipPackage(package);
-                if (Directory.Exists(AppPath.aog(versionDir)))
+                if (Directory.Exists(AppPath.ToText(versionDir)))
                 {
-                    Directory.Delete(AppPath.aog(versionDir), true);
+                    Directory.Delete(AppPath.ToText(versionDir), true);
                 }
             }
             catch (Exception ex)
@@ -546,7 +546,7 @@ internal class UpdateChecker
             }
             if (NewVersion == null)
             {
-                string updatesDir = AppPath.aog(AppPath.aop().any(Strings.eju(174)));
+                string updatesDir = AppPath.ToText(AppPath.LocalFolder().Combine(Strings.eju(174)));
                 if (Directory.Exists(updatesDir))
                 {
                     try
@@ -673,7 +673,7 @@ internal class UpdateChecker
         {
             return false;
         }
-        string updatesDir = AppPath.aog(AppPath.aop().any(Strings.eju(174)));
+        string updatesDir = AppPath.ToText(AppPath.LocalFolder().Combine(Strings.eju(174)));
         if (!Directory.Exists(updatesDir))
         {
             return false;
@@ -699,7 +699,7 @@ internal class UpdateChecker
     public void DownloadNewVersion()
     {
         string packageType = Strings.eju(187);
-        if (IsZipSupported() && AppPaths.caz() && CanWriteToDataFolder())
+        if (IsZipSupported() && AppPaths.RunsFromDataFolder() && CanWriteToDataFolder())
         {
             packageType = Strings.eju(23);
         }
@@ -732,7 +732,7 @@ internal class UpdateChecker
         {
             return;
         }
-        AppPath targetDir = AppPath.aop().any(Strings.eju(174));
+        AppPath targetDir = AppPath.LocalFolder().Combine(Strings.eju(174));
         if (!StringHelpers.IsNullOrEmpty(filename))
         {
             filename = Path.GetFileName(filename.Replace('/', Path.DirectorySeparatorChar));
@@ -746,10 +746,10 @@ internal class UpdateChecker
         {
             if (NewVersion != null)
             {
-                targetDir = targetDir.any(VersionParser.ToText(NewVersion));
+                targetDir = targetDir.Combine(VersionParser.ToText(NewVersion));
             }
-            Directory.CreateDirectory(AppPath.aog(targetDir));
-            string filePath = AppPath.aog(targetDir.any(filename));
+            Directory.CreateDirectory(AppPath.ToText(targetDir));
+            string filePath = AppPath.ToText(targetDir.Combine(filename));
             int index = 2;
             while (File.Exists(filePath))
             {
@@ -761,7 +761,7 @@ internal class UpdateChecker
                 {
                     string numberedName = Path.GetFileNameWithoutExtension(filename) + Strings.eju(189)
                         + index.ToString(CultureInfo.InvariantCulture) + "]" + Path.GetExtension(filename);
-                    filePath = AppPath.aog(targetDir.any(numberedName));
+                    filePath = AppPath.ToText(targetDir.Combine(numberedName));
                     index++;
                 }
             }
@@ -788,8 +788,8 @@ internal class UpdateChecker
         mCanWriteToDataFolder = false;
         try
         {
-            AppPath dataFolder = Folders.lur;
-            using (new FileStream(AppPath.aog(dataFolder.any(Guid.NewGuid().ToString())), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8, FileOptions.DeleteOnClose))
+            AppPath dataFolder = Folders.DataFolder;
+            using (new FileStream(AppPath.ToText(dataFolder.Combine(Guid.NewGuid().ToString())), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8, FileOptions.DeleteOnClose))
             {
             }
             mCanWriteToDataFolder = true;
@@ -836,12 +836,12 @@ internal class UpdateChecker
     {
         try
         {
-            if (!AppPaths.caz() && CanWriteToDataFolder())
+            if (!AppPaths.RunsFromDataFolder() && CanWriteToDataFolder())
             {
-                AppPath tempFolder = Folders.lur.any(Strings.eju(194));
-                if (Directory.Exists(AppPath.aog(tempFolder)) && !tempFolder.aoq(AppPaths.lwm))
+                AppPath tempFolder = Folders.DataFolder.Combine(Strings.eju(194));
+                if (Directory.Exists(AppPath.ToText(tempFolder)) && !tempFolder.IsSamePath(AppPaths.ProgramFolder))
                 {
-                    Directory.Delete(AppPath.aog(tempFolder), true);
+                    Directory.Delete(AppPath.ToText(tempFolder), true);
                 }
             }
         }
@@ -854,23 +854,23 @@ internal class UpdateChecker
     {
         try
         {
-            AppPath dataFolder = Folders.lur;
-            string backupFolder = AppPath.aog(dataFolder.any(Strings.eju(195)));
+            AppPath dataFolder = Folders.DataFolder;
+            string backupFolder = AppPath.ToText(dataFolder.Combine(Strings.eju(195)));
             if (Directory.Exists(backupFolder))
             {
                 ResetAttributes(new DirectoryInfo(backupFolder));
                 Directory.Delete(backupFolder, true);
             }
-            AppPath listFile = dataFolder.any(Strings.eju(196));
-            if (!File.Exists(AppPath.aog(listFile)))
+            AppPath listFile = dataFolder.Combine(Strings.eju(196));
+            if (!File.Exists(AppPath.ToText(listFile)))
             {
                 return;
             }
-            foreach (string line in File.ReadAllLines(AppPath.aog(listFile)))
+            foreach (string line in File.ReadAllLines(AppPath.ToText(listFile)))
             {
-                FileCleaner.alq(AppPath.aog(dataFolder.any(line.Trim())));
+                FileCleaner.Delete(AppPath.ToText(dataFolder.Combine(line.Trim())));
             }
-            FileCleaner.alq(AppPath.aog(listFile));
+            FileCleaner.Delete(AppPath.ToText(listFile));
         }
         catch (Exception ex)
         {
@@ -891,7 +891,7 @@ internal class UpdateChecker
         }
         try
         {
-            string dataFolder = AppPath.aog(Folders.lur);
+            string dataFolder = AppPath.ToText(Folders.DataFolder);
             string dataRoot = Path.GetFullPath(dataFolder);
             if (!dataRoot.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
             {
@@ -950,25 +950,25 @@ internal class UpdateChecker
     {
         try
         {
-            AppPath dataFolder = Folders.lur;
-            AppPath backupFolder = dataFolder.any(Strings.eju(195));
+            AppPath dataFolder = Folders.DataFolder;
+            AppPath backupFolder = dataFolder.Combine(Strings.eju(195));
             DeleteBackupFolder();
-            if (!Directory.Exists(AppPath.aog(backupFolder)) || Directory.GetFileSystemEntries(AppPath.aog(backupFolder)).Length == 0)
+            if (!Directory.Exists(AppPath.ToText(backupFolder)) || Directory.GetFileSystemEntries(AppPath.ToText(backupFolder)).Length == 0)
             {
-                Directory.CreateDirectory(AppPath.aog(backupFolder));
-                string[] files = Directory.GetFiles(AppPath.aog(dataFolder));
-                string[] dirs = Directory.GetDirectories(AppPath.aog(dataFolder));
+                Directory.CreateDirectory(AppPath.ToText(backupFolder));
+                string[] files = Directory.GetFiles(AppPath.ToText(dataFolder));
+                string[] dirs = Directory.GetDirectories(AppPath.ToText(dataFolder));
                 foreach (string file in files)
                 {
-                    AppPath source = AppPath.aoh(file);
-                    AppPath target = backupFolder.any(AppPath.aog(source.aob()));
-                    File.Move(AppPath.aog(source), AppPath.aog(target));
+                    AppPath source = AppPath.Create(file);
+                    AppPath target = backupFolder.Combine(AppPath.ToText(source.GetName()));
+                    File.Move(AppPath.ToText(source), AppPath.ToText(target));
                 }
-                foreach (string dir in dirs.Where(dir => dir != AppPath.aog(backupFolder)))
+                foreach (string dir in dirs.Where(dir => dir != AppPath.ToText(backupFolder)))
                 {
-                    AppPath source = AppPath.aoh(dir);
-                    AppPath target = backupFolder.any(AppPath.aog(source.aob()));
-                    Directory.Move(AppPath.aog(source), AppPath.aog(target));
+                    AppPath source = AppPath.Create(dir);
+                    AppPath target = backupFolder.Combine(AppPath.ToText(source.GetName()));
+                    Directory.Move(AppPath.ToText(source), AppPath.ToText(target));
                 }
                 return true;
             }
@@ -985,8 +985,8 @@ internal class UpdateChecker
     {
         try
         {
-            AppPath dataFolder = Folders.lur;
-            string backupFolder = AppPath.aog(dataFolder.any(Strings.eju(195)));
+            AppPath dataFolder = Folders.DataFolder;
+            string backupFolder = AppPath.ToText(dataFolder.Combine(Strings.eju(195)));
             RestoreFolder(dataFolder, backupFolder, nonExistingFilesOnly);
         }
         catch (Exception ex)
@@ -1003,32 +1003,32 @@ internal class UpdateChecker
             string[] dirs = Directory.GetDirectories(backupFolder);
             foreach (string file in files)
             {
-                AppPath source = AppPath.aoh(file);
-                AppPath target = restoreFolder.any(AppPath.aog(source.aob()));
-                if (File.Exists(AppPath.aog(target)))
+                AppPath source = AppPath.Create(file);
+                AppPath target = restoreFolder.Combine(AppPath.ToText(source.GetName()));
+                if (File.Exists(AppPath.ToText(target)))
                 {
                     if (nonExistingFilesOnly)
                     {
                         continue;
                     }
-                    File.Delete(AppPath.aog(target));
+                    File.Delete(AppPath.ToText(target));
                 }
-                File.Move(AppPath.aog(source), AppPath.aog(target));
+                File.Move(AppPath.ToText(source), AppPath.ToText(target));
             }
             foreach (string dir in dirs)
             {
-                AppPath source = AppPath.aoh(dir);
-                AppPath target = restoreFolder.any(AppPath.aog(source.aob()));
-                if (Directory.Exists(AppPath.aog(target)))
+                AppPath source = AppPath.Create(dir);
+                AppPath target = restoreFolder.Combine(AppPath.ToText(source.GetName()));
+                if (Directory.Exists(AppPath.ToText(target)))
                 {
                     if (nonExistingFilesOnly)
                     {
-                        RestoreFolder(target, AppPath.aog(source), true);
+                        RestoreFolder(target, AppPath.ToText(source), true);
                         continue;
                     }
-                    Directory.Delete(AppPath.aog(target), true);
+                    Directory.Delete(AppPath.ToText(target), true);
                 }
-                Directory.Move(AppPath.aog(source), AppPath.aog(target));
+                Directory.Move(AppPath.ToText(source), AppPath.ToText(target));
             }
         }
         catch (Exception ex)
@@ -1063,9 +1063,9 @@ internal class UpdateChecker
 
     public void SaveGuidList()
     {
-        if (guidFilesToSave == null && keyFile != AppPaths.cbb())
+        if (guidFilesToSave == null && keyFile != AppPaths.GuidFilePath())
         {
-            guidFilesToSave = new[] { AppPaths.cbb() };
+            guidFilesToSave = new[] { AppPaths.GuidFilePath() };
         }
         if (guidFilesToSave != null)
         {
@@ -1100,7 +1100,7 @@ internal class UpdateChecker
                             lastWriteTime = File.GetLastWriteTimeUtc(fileName);
                             stencilFile = false;
                         }
-                        using (var fileStream = SafeFile.alv(tmpFilename, FileMode.OpenOrCreate,
+                        using (var fileStream = SafeFile.Open(tmpFilename, FileMode.OpenOrCreate,
                             FileAccess.ReadWrite, FileShare.Read))
                         {
                             if (fileStream.Length > 0)
@@ -1136,7 +1136,7 @@ internal class UpdateChecker
                     string tmpPostfix = "";
                     if (!filename.EndsWith(mGuidFileName))
                     {
-                        List<string> streamNames = GuidFileReader.avq(filename);
+                        List<string> streamNames = GuidFileReader.GetStreamNames(filename);
                         if (streamNames.Count == 1)
                         {
                             continue;
@@ -1147,7 +1147,7 @@ internal class UpdateChecker
                             continue;
                         }
                     }
-                    using (var fs = SafeFile.alv(filename + tmpPostfix, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var fs = SafeFile.Open(filename + tmpPostfix, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         while (fs.Read(invInfo, 0, invInfo.Length) == invInfo.Length)
                         {
@@ -1188,17 +1188,17 @@ internal class UpdateChecker
         var tmpPreLocList = new List<string>();
         try
         {
-            tmpPreLocList.Add(AppPaths.cbb());
+            tmpPreLocList.Add(AppPaths.GuidFilePath());
 
-            string previouslyPath = AppPath.aog(Folders.lur);
-            tmpPreLocList.AddRange(FileSearch.ihe(previouslyPath, Strings.eju(202)));
-            tmpPreLocList.AddRange(FileSearch.ihd(Path.Combine(previouslyPath, AppConstants.drh)));
-            tmpPreLocList.AddRange(FileSearch.ihe(previouslyPath, Strings.eju(203)));
-            tmpPreLocList.AddRange(FileSearch.ihe(previouslyPath, Strings.eju(204)));
+            string previouslyPath = AppPath.ToText(Folders.DataFolder);
+            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(202)));
+            tmpPreLocList.AddRange(FileSearch.GetAllFiles(Path.Combine(previouslyPath, AppConstants.drh)));
+            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(203)));
+            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(204)));
             tmpPreLocList.Add(Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 Strings.eju(205)));
-            tmpPreLocList.Add(AppPath.aog(AppPath.aop().any(mGuidFileName)));
+            tmpPreLocList.Add(AppPath.ToText(AppPath.LocalFolder().Combine(mGuidFileName)));
         }
         catch (Exception ex)
         {

@@ -33,7 +33,7 @@ public class GuidListTests
 
         fetch(checker, First, Second).SaveGuidList();
 
-        Assert.True(File.Exists(AppPaths.cbb()));
+        Assert.True(File.Exists(AppPaths.GuidFilePath()));
         Assert.Equal(new[] { First, Second }.OrderBy(guid => guid), load(false));
     }
 
@@ -44,15 +44,15 @@ public class GuidListTests
         string listFile = Path.Combine(TestEnvironment.DataFolder, AppConstants.drh, "list.dat");
         Directory.CreateDirectory(Path.GetDirectoryName(listFile));
         File.WriteAllText(listFile, "list");
-        File.WriteAllBytes(AppPaths.cbb(), First.ToByteArray());
+        File.WriteAllBytes(AppPaths.GuidFilePath(), First.ToByteArray());
         UpdateChecker checker = new UpdateChecker();
         checker.LoadGuidsFromFiles(false);
 
         fetch(checker, Second, Third).SaveGuidList();
 
         Assert.Equal("list", File.ReadAllText(listFile));
-        Assert.Equal(new[] { "", Strings.eju(156) }, GuidFileReader.avq(listFile));
-        File.WriteAllBytes(AppPaths.cbb(), First.ToByteArray());
+        Assert.Equal(new[] { "", Strings.eju(156) }, GuidFileReader.GetStreamNames(listFile));
+        File.WriteAllBytes(AppPaths.GuidFilePath(), First.ToByteArray());
         Assert.Equal(new[] { First }, load(true));
         Assert.Equal(new[] { First, Second, Third }.OrderBy(guid => guid), load(false));
     }

@@ -81,7 +81,7 @@ public class HistoryTests
         Assert.True(checker.TryFindDownloadedPackage());
         Assert.Equal(installer, checker.DownloadedFilePath);
 
-        AppPaths.lwm = Folders.lur;
+        AppPaths.ProgramFolder = Folders.DataFolder;
         checker.SaveCompleted += result => checker.ExtractZipPackage(checker.DownloadedFilePath);
         checker.DownloadNewVersion();
 

@@ -33,7 +33,7 @@ public class HousekeepingTests
     public void TempFolderStaysWhenTheProgramRunsFromTheDataFolder()
     {
         TestEnvironment.Reset();
-        AppPaths.lwm = Folders.lur;
+        AppPaths.ProgramFolder = Folders.DataFolder;
         string temp = Directory.CreateDirectory(Path.Combine(TestEnvironment.DataFolder, Strings.eju(194))).FullName;
 
         UpdateChecker.CleanupTempFolder();

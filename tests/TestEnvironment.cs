@@ -21,17 +21,17 @@ internal static class TestEnvironment
 
     public static string DataFolder
     {
-        get { return AppPath.aog(Folders.lur); }
+        get { return AppPath.ToText(Folders.DataFolder); }
     }
 
     public static string LocalFolder
     {
-        get { return AppPath.aog(AppPath.aop()); }
+        get { return AppPath.ToText(AppPath.LocalFolder()); }
     }
 
     public static string ProgramFolder
     {
-        get { return AppPath.aog(AppPaths.lwm); }
+        get { return AppPath.ToText(AppPaths.ProgramFolder); }
     }
 
     public static void Reset()
@@ -44,7 +44,7 @@ internal static class TestEnvironment
                 Directory.Delete(path, true);
             }
         }
-        AppPaths.lwm = AppPath.aoh(Directory.CreateDirectory(Path.Combine(Root, "program")).FullName);
+        AppPaths.ProgramFolder = AppPath.Create(Directory.CreateDirectory(Path.Combine(Root, "program")).FullName);
         Directory.CreateDirectory(Path.Combine(ServerFolder, "files"));
         if (mServer == null)
         {
