@@ -3,26 +3,26 @@ using System.IO;
 
 internal static class AppConstants
 {
-    public const string drm = "English";
-    public const string dri = "Required.dat";
-    public const string drh = "Lists";
+    public const string DefaultLanguage = "English";
+    public const string RequiredDataFileName = "Required.dat";
+    public const string GuidListsFolder = "Lists";
 
-    public static FileInfo mmy
+    public static FileInfo RequiredDataFile
     {
-        get { return findFile(dri); }
+        get { return findFile(RequiredDataFileName); }
     }
 
-    public static InstalledVersion dsg(string name)
+    public static InstalledVersion GetInstalledLanguage(string name)
     {
         FileInfo file = findFile(name + ".lng");
         return file.Exists ? new InstalledVersion(file) : null;
     }
 
-    public static bool dsa()
+    public static bool IsDefaultLanguageInUse()
     {
         for (CultureInfo culture = CultureInfo.CurrentUICulture; StringHelpers.IsNotNullOrEmpty(culture.Name); culture = culture.Parent)
         {
-            if (dsg(culture.EnglishName) != null || dsg(culture.Name) != null)
+            if (GetInstalledLanguage(culture.EnglishName) != null || GetInstalledLanguage(culture.Name) != null)
             {
                 return false;
             }

@@ -22,7 +22,7 @@ internal class AppPath
 
     public static AppPath LocalFolder()
     {
-        return new AppPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProductInfo.mof));
+        return new AppPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ProductInfo.ProductName));
     }
 
     public AppPath Combine(string name)

@@ -12,34 +12,34 @@ internal class FileUpdateInfo
 
     public FileUpdateInfo(XElement element)
     {
-        bpk = (string)element.Attribute("name");
-        bpl = (string)element.Attribute("local") ?? bpk;
-        bpm = (string)element.Attribute("lang");
-        bpn = (string)element.Attribute("version");
-        bpo = (long?)element.Attribute("size") ?? 0L;
-        bpp = (string)element.Attribute("sha1");
-        bpq = ((DateTime?)element.Attribute("date"))?.ToUniversalTime() ?? DateTime.MinValue;
-        bps = (bool?)element.Attribute("delete") ?? false;
-        bpt = (bool?)element.Attribute("install") ?? false;
-        bpu = (bool?)element.Attribute("onlyPresent") ?? false;
-        bpv = (string)element.Attribute("presentSha1");
-        bpw = (long?)element.Attribute("presentSize") ?? -1L;
-        bpx = (FileTargetKind)Enum.Parse(typeof(FileTargetKind), (string)element.Attribute("target") ?? "Any", true);
-        bpj = (string)element.Attribute("id");
+        Name = (string)element.Attribute("name");
+        LocalName = (string)element.Attribute("local") ?? Name;
+        Language = (string)element.Attribute("lang");
+        Version = (string)element.Attribute("version");
+        Size = (long?)element.Attribute("size") ?? 0L;
+        Sha1 = (string)element.Attribute("sha1");
+        Date = ((DateTime?)element.Attribute("date"))?.ToUniversalTime() ?? DateTime.MinValue;
+        Delete = (bool?)element.Attribute("delete") ?? false;
+        CanInstall = (bool?)element.Attribute("install") ?? false;
+        OnlyIfPresent = (bool?)element.Attribute("onlyPresent") ?? false;
+        PresentSha1 = (string)element.Attribute("presentSha1");
+        PresentSize = (long?)element.Attribute("presentSize") ?? -1L;
+        Target = (FileTargetKind)Enum.Parse(typeof(FileTargetKind), (string)element.Attribute("target") ?? "Any", true);
+        Id = (string)element.Attribute("id");
     }
 
-    public string bpk { get; private set; }
-    public string bpl { get; private set; }
-    public string bpm { get; private set; }
-    public string bpn { get; private set; }
-    public long bpo { get; private set; }
-    public string bpp { get; private set; }
-    public DateTime bpq { get; private set; }
-    public bool bps { get; private set; }
-    public bool bpt { get; private set; }
-    public bool bpu { get; private set; }
-    public string bpv { get; private set; }
-    public long bpw { get; private set; }
-    public FileTargetKind bpx { get; private set; }
-    public string bpj { get; private set; }
+    public string Name { get; private set; }
+    public string LocalName { get; private set; }
+    public string Language { get; private set; }
+    public string Version { get; private set; }
+    public long Size { get; private set; }
+    public string Sha1 { get; private set; }
+    public DateTime Date { get; private set; }
+    public bool Delete { get; private set; }
+    public bool CanInstall { get; private set; }
+    public bool OnlyIfPresent { get; private set; }
+    public string PresentSha1 { get; private set; }
+    public long PresentSize { get; private set; }
+    public FileTargetKind Target { get; private set; }
+    public string Id { get; private set; }
 }

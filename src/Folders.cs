@@ -7,7 +7,7 @@ internal static class Folders
     {
         get
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ProductInfo.mof);
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ProductInfo.ProductName);
             Directory.CreateDirectory(folder);
             return AppPath.Create(folder);
         }

@@ -6,10 +6,10 @@ internal class InstalledVersion
 {
     public InstalledVersion(FileInfo file)
     {
-        mmu = VersionParser.Parse(File.ReadLines(file.FullName).FirstOrDefault());
-        mmw = file.LastWriteTimeUtc;
+        Version = VersionParser.Parse(File.ReadLines(file.FullName).FirstOrDefault());
+        LastWriteTimeUtc = file.LastWriteTimeUtc;
     }
 
-    public Version mmu { get; private set; }
-    public DateTime mmw { get; private set; }
+    public Version Version { get; private set; }
+    public DateTime LastWriteTimeUtc { get; private set; }
 }

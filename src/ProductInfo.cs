@@ -5,7 +5,7 @@ using System.Reflection;
 
 internal static class ProductInfo
 {
-    public static readonly string mof = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(typeof(ProductInfo).Assembly, typeof(AssemblyProductAttribute))).Product;
+    public static readonly string ProductName = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(typeof(ProductInfo).Assembly, typeof(AssemblyProductAttribute))).Product;
 
     public static LicenseInfo ebg()
     {

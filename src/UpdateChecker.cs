@@ -64,7 +64,7 @@ internal class UpdateChecker
     private string requestLatestVersion(string currentLanguageCode, out NameValueCollection postParams)
     {
         string language = currentLanguageCode;
-        if (AppConstants.dsa())
+        if (AppConstants.IsDefaultLanguageInUse())
         {
             language = Strings.eju(157);
         }
@@ -72,7 +72,7 @@ internal class UpdateChecker
         {
             { Strings.eju(158), language },
             { Strings.eju(159), Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName },
-            { Strings.eju(160), ProductInfo.mof },
+            { Strings.eju(160), ProductInfo.ProductName },
             { Strings.eju(161), Folders.ProgramVersionText },
             { Strings.eju(162), Environment.Version.ToString() },
             { Strings.eju(163), Environment.OSVersion.Version.ToString() },
@@ -144,7 +144,7 @@ internal class UpdateChecker
                 NameValueCollection hsnvc = new NameValueCollection
                 {
                     [Strings.eju(176)] = GetAssemblyGuid(),
-                    [Strings.eju(160)] = ProductInfo.mof,
+                    [Strings.eju(160)] = ProductInfo.ProductName,
                     [Strings.eju(161)] = Folders.ProgramVersionText,
                     [Strings.eju(162)] = Environment.Version.ToString(),
                     [Strings.eju(163)] = Environment.OSVersion.Version.ToString(),
@@ -188,7 +188,7 @@ internal class UpdateChecker
         {
             try
             {
-                return UpdateInfo.bpf(XDocument.Parse(updateInfoXml).Root);
+                return UpdateInfo.Parse(XDocument.Parse(updateInfoXml).Root);
             }
             catch (Exception ex)
             {
@@ -219,18 +219,18 @@ internal class UpdateChecker
             new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(Folders.DataFolder, FileUpdateInfo.FileTargetKind.Data)
         };
         FileUpdateInfo.FileTargetKind anyTarget = FileUpdateInfo.FileTargetKind.Any;
-        foreach (FileUpdateInfo file in availableUpdateInfo.lvl.Where(f => f.bps).ToArray())
+        foreach (FileUpdateInfo file in availableUpdateInfo.Files.Where(f => f.Delete).ToArray())
         {
             foreach (PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind> target in targets)
             {
                 try
                 {
-                    AppPath filePath = target.Path.Combine(file.bpk);
-                    if (file.bpx == anyTarget || file.bpx == target.Type)
+                    AppPath filePath = target.Path.Combine(file.Name);
+                    if (file.Target == anyTarget || file.Target == target.Type)
                     {
                         if (File.Exists(AppPath.ToText(filePath)))
                         {
-                            if (StringHelpers.IsNullOrEmpty(file.bpp) || file.bpp.Equals(GetFileSha1(AppPath.ToText(filePath)), StringComparison.OrdinalIgnoreCase))
+                            if (StringHelpers.IsNullOrEmpty(file.Sha1) || file.Sha1.Equals(GetFileSha1(AppPath.ToText(filePath)), StringComparison.OrdinalIgnoreCase))
                             {
                                 File.Delete(AppPath.ToText(filePath));
                             }
@@ -247,13 +247,13 @@ internal class UpdateChecker
 
     private void UpdateKeyFile(UpdateInfo availableUpdateInfo)
     {
-        FileUpdateInfo keyFileInfo = availableUpdateInfo.lvl.FirstOrDefault(f => !f.bps && f.bpk.EndsWith(".key", StringComparison.OrdinalIgnoreCase));
+        FileUpdateInfo keyFileInfo = availableUpdateInfo.Files.FirstOrDefault(f => !f.Delete && f.Name.EndsWith(".key", StringComparison.OrdinalIgnoreCase));
         if (keyFileInfo == null)
         {
             return;
         }
         LicenseInfo license = ProductInfo.ebg();
-        if (license != null && StringHelpers.EqualsIgnoreCase(license.dvj(), keyFileInfo.bpp))
+        if (license != null && StringHelpers.EqualsIgnoreCase(license.dvj(), keyFileInfo.Sha1))
         {
             return;
         }
@@ -265,7 +265,7 @@ internal class UpdateChecker
         bool update = license == null || license.dve() || !license.duy();
         if (!update)
         {
-            update = license.dvh() && license.dvd() < keyFileInfo.bpq;
+            update = license.dvh() && license.dvd() < keyFileInfo.Date;
         }
         if (update)
         {
@@ -284,13 +284,13 @@ internal class UpdateChecker
     {
         try
         {
-            AppPath filePath = targetDir.Combine(fileUpdateInfo.bpl);
+            AppPath filePath = targetDir.Combine(fileUpdateInfo.LocalName);
             FileInfo existing = new FileInfo(AppPath.ToText(filePath));
             if (!existing.Exists)
             {
-                return fileUpdateInfo.bpu;
+                return fileUpdateInfo.OnlyIfPresent;
             }
-            if (fileUpdateInfo.bpw >= 0L && fileUpdateInfo.bpw != existing.Length)
+            if (fileUpdateInfo.PresentSize >= 0L && fileUpdateInfo.PresentSize != existing.Length)
             {
                 return true;
             }
@@ -299,11 +299,11 @@ internal class UpdateChecker
             {
                 return false;
             }
-            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.bpp) && hash.Equals(fileUpdateInfo.bpp, StringComparison.OrdinalIgnoreCase))
+            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.Sha1) && hash.Equals(fileUpdateInfo.Sha1, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.bpv) && !hash.Equals(fileUpdateInfo.bpv, StringComparison.OrdinalIgnoreCase))
+            if (StringHelpers.IsNotNullOrEmpty(fileUpdateInfo.PresentSha1) && !hash.Equals(fileUpdateInfo.PresentSha1, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -320,14 +320,14 @@ internal class UpdateChecker
     {
         if (ShouldSkipFile(fileUpdateInfo, targetDir))
         {
-            return AppPath.ToText(targetDir.Combine(fileUpdateInfo.bpl));
+            return AppPath.ToText(targetDir.Combine(fileUpdateInfo.LocalName));
         }
         try
         {
             DownloadResult result = RequestFile(fileUpdateInfo);
             if (result != null)
             {
-                string filePath = AppPath.ToText(targetDir.Combine(fileUpdateInfo.bpl));
+                string filePath = AppPath.ToText(targetDir.Combine(fileUpdateInfo.LocalName));
                 File.WriteAllBytes(filePath, result.Content);
                 return filePath;
             }
@@ -341,12 +341,12 @@ internal class UpdateChecker
 
     private void UpdateLanguageFiles(UpdateInfo availableUpdateInfo)
     {
-        FileUpdateInfo[] langFiles = availableUpdateInfo.lvl
-            .Where(f => !f.bps && f.bpk.EndsWith(".lng", StringComparison.OrdinalIgnoreCase))
+        FileUpdateInfo[] langFiles = availableUpdateInfo.Files
+            .Where(f => !f.Delete && f.Name.EndsWith(".lng", StringComparison.OrdinalIgnoreCase))
             .ToArray();
         if (langFiles.Length != 0)
         {
-            HashSet<string> languages = new HashSet<string> { AppConstants.drm };
+            HashSet<string> languages = new HashSet<string> { AppConstants.DefaultLanguage };
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo uiCulture = CultureInfo.CurrentUICulture;
             int depth = 10;
@@ -370,9 +370,9 @@ internal class UpdateChecker
             } while (depth > 0 && StringHelpers.IsNotNullOrEmpty(culture.Name) && StringHelpers.IsNotNullOrEmpty(uiCulture.Name));
 
             FileUpdateInfo[] matchingFiles = langFiles
-                .Select(f => new NamedFile<string, FileUpdateInfo>(Path.GetFileNameWithoutExtension(f.bpk), f))
+                .Select(f => new NamedFile<string, FileUpdateInfo>(Path.GetFileNameWithoutExtension(f.Name), f))
                 .ToArray()
-                .Where(l => languages.Any(x => l.Lang.Contains(x) || l.FileInfo.bpm == x))
+                .Where(l => languages.Any(x => l.Lang.Contains(x) || l.FileInfo.Language == x))
                 .Select(l => l.FileInfo)
                 .ToArray();
             foreach (FileUpdateInfo file in matchingFiles)
@@ -380,7 +380,7 @@ internal class UpdateChecker
                 UpdateLanguageFile(file);
             }
         }
-        FileUpdateInfo requiredFile = availableUpdateInfo.lvl.FirstOrDefault(f => !f.bps && f.bpk.EndsWith(AppConstants.dri, StringComparison.OrdinalIgnoreCase));
+        FileUpdateInfo requiredFile = availableUpdateInfo.Files.FirstOrDefault(f => !f.Delete && f.Name.EndsWith(AppConstants.RequiredDataFileName, StringComparison.OrdinalIgnoreCase));
         UpdateRequiredFile(requiredFile);
     }
 
@@ -396,17 +396,17 @@ internal class UpdateChecker
         {
             return false;
         }
-        Logger.Info(Strings.eju(170) + fileUpdateInfo.bpk);
-        FileInfo current = AppConstants.mmy;
-        if (current != null && current.Exists && current.LastWriteTimeUtc >= fileUpdateInfo.bpq)
+        Logger.Info(Strings.eju(170) + fileUpdateInfo.Name);
+        FileInfo current = AppConstants.RequiredDataFile;
+        if (current != null && current.Exists && current.LastWriteTimeUtc >= fileUpdateInfo.Date)
         {
-            Logger.Info(string.Format(Strings.eju(171), fileUpdateInfo.bpk, current.LastWriteTimeUtc, fileUpdateInfo.bpq));
+            Logger.Info(string.Format(Strings.eju(171), fileUpdateInfo.Name, current.LastWriteTimeUtc, fileUpdateInfo.Date));
             return false;
         }
         AppPath targetDir = AppPaths.ProgramFolder;
         if (CanWriteToDataFolder() && AppPaths.RunsFromDataFolder())
         {
-            if (fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Any)
+            if (fileUpdateInfo.Target == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.Target == FileUpdateInfo.FileTargetKind.Any)
             {
                 targetDir = Folders.DataFolder;
             }
@@ -426,13 +426,13 @@ internal class UpdateChecker
 
     private bool UpdateLanguageFile(FileUpdateInfo fileUpdateInfo)
     {
-        InstalledVersion installed = AppConstants.dsg(Path.GetFileNameWithoutExtension(fileUpdateInfo.bpk));
-        if (installed?.mmu == null || installed.mmu < ParseVersion(fileUpdateInfo.bpn) || installed.mmw < fileUpdateInfo.bpq)
+        InstalledVersion installed = AppConstants.GetInstalledLanguage(Path.GetFileNameWithoutExtension(fileUpdateInfo.Name));
+        if (installed?.Version == null || installed.Version < ParseVersion(fileUpdateInfo.Version) || installed.LastWriteTimeUtc < fileUpdateInfo.Date)
         {
             AppPath targetDir = AppPaths.ProgramFolder;
             if (CanWriteToDataFolder() && AppPaths.RunsFromDataFolder())
             {
-                if (fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.bpx == FileUpdateInfo.FileTargetKind.Any)
+                if (fileUpdateInfo.Target == FileUpdateInfo.FileTargetKind.Data || fileUpdateInfo.Target == FileUpdateInfo.FileTargetKind.Any)
                 {
                     targetDir = Folders.DataFolder;
                 }
@@ -452,16 +452,16 @@ internal class UpdateChecker
 
     private void UpdateOtherFiles(UpdateInfo availableUpdateInfo)
     {
-        FileUpdateInfo[] otherFiles = availableUpdateInfo.lvl
-            .Where(f => !f.bps)
-            .Where(f => !f.bpk.EndsWith(".key", StringComparison.OrdinalIgnoreCase))
-            .Where(f => !f.bpk.EndsWith(".lng", StringComparison.OrdinalIgnoreCase))
-            .Where(f => !f.bpk.EndsWith(AppConstants.dri, StringComparison.OrdinalIgnoreCase))
+        FileUpdateInfo[] otherFiles = availableUpdateInfo.Files
+            .Where(f => !f.Delete)
+            .Where(f => !f.Name.EndsWith(".key", StringComparison.OrdinalIgnoreCase))
+            .Where(f => !f.Name.EndsWith(".lng", StringComparison.OrdinalIgnoreCase))
+            .Where(f => !f.Name.EndsWith(AppConstants.RequiredDataFileName, StringComparison.OrdinalIgnoreCase))
             .ToArray();
         foreach (FileUpdateInfo file in otherFiles)
         {
             AppPath targetDir = AppPaths.ProgramFolder;
-            if (file.bpx == FileUpdateInfo.FileTargetKind.Data)
+            if (file.Target == FileUpdateInfo.FileTargetKind.Data)
             {
                 if (!CanWriteToDataFolder())
                 {
@@ -475,7 +475,7 @@ internal class UpdateChecker
 
     private void UpdateInstallPackage(UpdateInfo availableUpdateInfo)
     {
-        if (availableUpdateInfo.lvj != null && ParseVersion(availableUpdateInfo.lvj.bpn) > Folders.ProgramVersion && availableUpdateInfo.lvj.bpt)
+        if (availableUpdateInfo.InstallPackage != null && ParseVersion(availableUpdateInfo.InstallPackage.Version) > Folders.ProgramVersion && availableUpdateInfo.InstallPackage.CanInstall)
         {
             if (!CanWriteToDataFolder())
             {
@@ -484,9 +484,9 @@ internal class UpdateChecker
             try
             {
                 AppPath updatesDir = AppPath.LocalFolder().Combine(Strings.eju(174));
-                AppPath versionDir = updatesDir.Combine(availableUpdateInfo.lvj.bpn);
+                AppPath versionDir = updatesDir.Combine(availableUpdateInfo.InstallPackage.Version);
                 Directory.CreateDirectory(AppPath.ToText(versionDir));
-                string package = DownloadFileTo(availableUpdateInfo.lvj, versionDir);
+                string package = DownloadFileTo(availableUpdateInfo.InstallPackage, versionDir);
                 ExtractZipPackage(package);
                 if (Directory.Exists(AppPath.ToText(versionDir)))
                 {
@@ -509,19 +509,19 @@ internal class UpdateChecker
         NameValueCollection postParams = new NameValueCollection
         {
             [Strings.eju(176)] = GetAssemblyGuid(),
-            [Strings.eju(125)] = fileUpdateInfo.bpk,
-            [Strings.eju(130)] = fileUpdateInfo.bpp,
-            [Strings.eju(128)] = fileUpdateInfo.bpn,
-            [Strings.eju(177)] = fileUpdateInfo.bpj
+            [Strings.eju(125)] = fileUpdateInfo.Name,
+            [Strings.eju(130)] = fileUpdateInfo.Sha1,
+            [Strings.eju(128)] = fileUpdateInfo.Version,
+            [Strings.eju(177)] = fileUpdateInfo.Id
         };
         string url = CombineUriString(ServerUrl, mFileRequestPath);
         try
         {
             DownloadResult result = PostForFile(url, postParams);
-            if (result.Content != null && result.Content.Length == fileUpdateInfo.bpo && StringHelpers.IsNotNullOrEmpty(result.FileName)
-                && StringHelpers.EqualsIgnoreCase(GetSha1Hash(result.Content), fileUpdateInfo.bpp))
+            if (result.Content != null && result.Content.Length == fileUpdateInfo.Size && StringHelpers.IsNotNullOrEmpty(result.FileName)
+                && StringHelpers.EqualsIgnoreCase(GetSha1Hash(result.Content), fileUpdateInfo.Sha1))
             {
-                return new DownloadResult(result.Content, result.FileName ?? fileUpdateInfo.bpk);
+                return new DownloadResult(result.Content, result.FileName ?? fileUpdateInfo.Name);
             }
         }
         catch (Exception ex)
@@ -559,7 +559,7 @@ internal class UpdateChecker
                     }
                 }
             }
-            AppPaths.lwo.bza = DateTime.Now;
+            AppPaths.lwo.LastHistoryCheck = DateTime.Now;
         }
         catch (Exception ex)
         {
@@ -598,7 +598,7 @@ internal class UpdateChecker
                             }
                             if (newVersion == null)
                             {
-                                if (autoCheckForUpdate && VersionParser.ToText(version) == AppPaths.lwo.bzh)
+                                if (autoCheckForUpdate && VersionParser.ToText(version) == AppPaths.lwo.SkippedVersion)
                                 {
                                     break;
                                 }
@@ -647,7 +647,7 @@ internal class UpdateChecker
                     Version version = VersionParser.Parse(text.Substring(start, end - start));
                     if (version != null && version > currentVersion)
                     {
-                        if (!autoCheckForUpdate || VersionParser.ToText(version) != AppPaths.lwo.bzh)
+                        if (!autoCheckForUpdate || VersionParser.ToText(version) != AppPaths.lwo.SkippedVersion)
                         {
                             newVersion = version;
                             notes.Add(text);
@@ -703,7 +703,7 @@ internal class UpdateChecker
         {
             packageType = Strings.eju(23);
         }
-        string url = string.Format(Strings.eju(188), mServerUrl, packageType, ProductInfo.mof, Environment.Version);
+        string url = string.Format(Strings.eju(188), mServerUrl, packageType, ProductInfo.ProductName, Environment.Version);
         ThreadRunner.Start(() =>
         {
             try
@@ -1192,7 +1192,7 @@ internal class UpdateChecker
 
             string previouslyPath = AppPath.ToText(Folders.DataFolder);
             tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(202)));
-            tmpPreLocList.AddRange(FileSearch.GetAllFiles(Path.Combine(previouslyPath, AppConstants.drh)));
+            tmpPreLocList.AddRange(FileSearch.GetAllFiles(Path.Combine(previouslyPath, AppConstants.GuidListsFolder)));
             tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(203)));
             tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(204)));
             tmpPreLocList.Add(Path.Combine(
@@ -1497,12 +1497,12 @@ internal class UpdateChecker
 
     public static void SendPendingErrorReport()
     {
-        if (StringHelpers.IsNotNullOrEmpty(AppPaths.lwo.bzf) && !AppPaths.lwo.bzd)
+        if (StringHelpers.IsNotNullOrEmpty(AppPaths.lwo.bzf) && !AppPaths.lwo.PendingReportSent)
         {
             try
             {
                 SendErrorReport(AppPaths.lwo.bzf);
-                AppPaths.lwo.bzd = true;
+                AppPaths.lwo.PendingReportSent = true;
             }
             catch (Exception)
             {

@@ -3,15 +3,15 @@ using System.Xml.Linq;
 
 internal class UpdateInfo
 {
-    public FileUpdateInfo[] lvl { get; private set; }
-    public FileUpdateInfo lvj { get; private set; }
+    public FileUpdateInfo[] Files { get; private set; }
+    public FileUpdateInfo InstallPackage { get; private set; }
 
-    public static UpdateInfo bpf(XElement root)
+    public static UpdateInfo Parse(XElement root)
     {
         return new UpdateInfo
         {
-            lvl = root.Elements("file").Select(element => new FileUpdateInfo(element)).ToArray(),
-            lvj = root.Elements("package").Select(element => new FileUpdateInfo(element)).FirstOrDefault()
+            Files = root.Elements("file").Select(element => new FileUpdateInfo(element)).ToArray(),
+            InstallPackage = root.Elements("package").Select(element => new FileUpdateInfo(element)).FirstOrDefault()
         };
     }
 }

@@ -41,7 +41,7 @@ public class GuidListTests
     public void ChangedListIsSavedAsStreamsAndFastLoadingStopsAtTheFirstFile()
     {
         TestEnvironment.Reset();
-        string listFile = Path.Combine(TestEnvironment.DataFolder, AppConstants.drh, "list.dat");
+        string listFile = Path.Combine(TestEnvironment.DataFolder, AppConstants.GuidListsFolder, "list.dat");
         Directory.CreateDirectory(Path.GetDirectoryName(listFile));
         File.WriteAllText(listFile, "list");
         File.WriteAllBytes(AppPaths.GuidFilePath(), First.ToByteArray());

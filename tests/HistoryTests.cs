@@ -48,11 +48,11 @@ public class HistoryTests
         Assert.Equal(new[] { bracket }, fetch(bracket, null).ReleaseNotes);
         Assert.Null(fetch(Strings.eju(179) + Strings.eju(185) + "1.2.0]", null).NewVersion);
 
-        AppPaths.lwo.bzh = "2.0.0";
+        AppPaths.lwo.SkippedVersion = "2.0.0";
         Assert.Equal("2.0.0", fetch(TextHistory, "manual").NewVersion.ToString());
         Directory.CreateDirectory(Path.Combine(updates, "2.0.0"));
         Assert.Null(fetch(TextHistory, null).NewVersion);
-        AppPaths.lwo.bzh = null;
+        AppPaths.lwo.SkippedVersion = null;
         Assert.False(Directory.Exists(updates));
         Assert.Null(fetch("s128 1.2.0 (January)\n - current\n", null).NewVersion);
     }

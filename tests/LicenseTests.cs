@@ -37,7 +37,7 @@ public class LicenseTests
     {
         TestEnvironment.Reset();
         string reports = Path.Combine(TestEnvironment.ServerFolder, "reports.txt");
-        AppPaths.lwo.bzd = false;
+        AppPaths.lwo.PendingReportSent = false;
 
         UpdateChecker.VerifyLicenseKey();
         UpdateChecker.SendPendingErrorReport();
