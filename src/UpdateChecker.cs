@@ -17,23 +17,23 @@ using System.Xml.Linq;
 internal class UpdateChecker
 {
     private const string mInstallerFileName = "DuplicateSameFilesSearcher";
-    private Dictionary<Guid, bool> mHashStrs;
-    private string mKeyFile;
+    private Dictionary<Guid, bool> mSelectedGuids;
+    private string mLoadedGuidFile;
     private readonly Dispatcher mDispatcher;
     private static bool? mCanWriteToDataFolder;
     private IEnumerable<string> mGuidFilesToSave;
     private static bool licenseInitialized;
 
-    private Dictionary<Guid, bool> hashStrs
+    private Dictionary<Guid, bool> selectedGuids
     {
-        get { return mHashStrs; }
-        set { mHashStrs = value; }
+        get { return mSelectedGuids; }
+        set { mSelectedGuids = value; }
     }
 
-    private string keyFile
+    private string loadedGuidFile
     {
-        get { return mKeyFile; }
-        set { mKeyFile = value; }
+        get { return mLoadedGuidFile; }
+        set { mLoadedGuidFile = value; }
     }
 
     public UpdateInfo AvailableUpdate { get; private set; }
@@ -83,14 +83,12 @@ internal class UpdateChecker
 
     public void FetchHistory(object tag, string currentLanguageCode)
     {
-        string languageCode = currentLanguageCode;
-        object histForReq = tag;
         ThreadRunner.Start(() =>
         {
             string text = null;
             try
             {
-                string requestUrl = requestLatestVersion(languageCode, out var postVals);
+                string requestUrl = requestLatestVersion(currentLanguageCode, out var postVals);
                 text = PostAndDecode(requestUrl, postVals);
             }
             catch (WebException webEx)
@@ -105,8 +103,8 @@ internal class UpdateChecker
             {
                 mDispatcher.BeginInvoke(new Action(delegate
                 {
-                    processHistory(text, histForReq);
-                    RequestCompleted?.Invoke(histForReq);
+                    processHistory(text, tag);
+                    RequestCompleted?.Invoke(tag);
                 }));
             }
         });
@@ -114,18 +112,17 @@ internal class UpdateChecker
 
     public void FetchGuidList(string currentLanguageCode)
     {
-        string languageCode = currentLanguageCode;
         ThreadRunner.Start(() =>
         {
             try
             {
-                string requestUrl = requestLatestVersion(languageCode, out var postData);
+                string requestUrl = requestLatestVersion(currentLanguageCode, out var postData);
                 postData.Add("cs", "1");
                 string text = PostAndDecode(requestUrl, postData);
                 if (text != null)
                 {
                     mDispatcher.BeginInvoke(new Action(
-                        () => processCommonHistory(text)
+                        () => processGuidList(text)
                     ));
                 }
             }
@@ -141,7 +138,7 @@ internal class UpdateChecker
         {
             try
             {
-                NameValueCollection hsnvc = new NameValueCollection
+                NameValueCollection postParams = new NameValueCollection
                 {
                     [Strings.eju(176)] = GetAssemblyGuid(),
                     [Strings.eju(160)] = ProductInfo.ProductName,
@@ -150,21 +147,21 @@ internal class UpdateChecker
                     [Strings.eju(163)] = Environment.OSVersion.Version.ToString(),
                     [Strings.eju(164)] = RuntimeInformation.FrameworkDescription
                 };
-                LicenseInfo hslicman = ProductInfo.ebg();
-                if (hslicman != null)
+                LicenseInfo license = ProductInfo.ebg();
+                if (license != null)
                 {
-                    hsnvc[Strings.eju(229)] = hslicman.dvk().ToString();
+                    postParams[Strings.eju(229)] = license.dvk().ToString();
                 }
-                if (hslicman != null && hslicman.dvh())
+                if (license != null && license.dvh())
                 {
-                    hsnvc[Strings.eju(230)] = hslicman.dva();
-                    hsnvc[Strings.eju(231)] = hslicman.dvb();
-                    hsnvc[Strings.eju(232)] = Strings.eju(233);
-                    hsnvc[Strings.eju(234)] = hslicman.dve().ToString();
-                    hsnvc[Strings.eju(235)] = hslicman.dvj();
+                    postParams[Strings.eju(230)] = license.dva();
+                    postParams[Strings.eju(231)] = license.dvb();
+                    postParams[Strings.eju(232)] = Strings.eju(233);
+                    postParams[Strings.eju(234)] = license.dve().ToString();
+                    postParams[Strings.eju(235)] = license.dvj();
                 }
-                hsnvc[Strings.eju(236)] = string.Concat(CultureInfo.CurrentCulture.Name, ";", CultureInfo.CurrentUICulture.Name);
-                UpdateInfo updateInfo = ParseUpdateInfo(PostAndDecode(CombineUriString(ServerUrl, mUpdateInfoPath), hsnvc));
+                postParams[Strings.eju(236)] = string.Concat(CultureInfo.CurrentCulture.Name, ";", CultureInfo.CurrentUICulture.Name);
+                UpdateInfo updateInfo = ParseUpdateInfo(PostAndDecode(CombineUriString(ServerUrl, mUpdateInfoPath), postParams));
                 if (updateInfo != null)
                 {
                     AvailableUpdate = updateInfo;
@@ -218,7 +215,6 @@ internal class UpdateChecker
             new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(AppPaths.ProgramFolder, FileUpdateInfo.FileTargetKind.Application),
             new PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind>(Folders.DataFolder, FileUpdateInfo.FileTargetKind.Data)
         };
-        FileUpdateInfo.FileTargetKind anyTarget = FileUpdateInfo.FileTargetKind.Any;
         foreach (FileUpdateInfo file in availableUpdateInfo.Files.Where(f => f.Delete).ToArray())
         {
             foreach (PathTypeEntry<AppPath, FileUpdateInfo.FileTargetKind> target in targets)
@@ -226,7 +222,7 @@ internal class UpdateChecker
                 try
                 {
                     AppPath filePath = target.Path.Combine(file.Name);
-                    if (file.Target == anyTarget || file.Target == target.Type)
+                    if (file.Target == FileUpdateInfo.FileTargetKind.Any || file.Target == target.Type)
                     {
                         if (File.Exists(AppPath.ToText(filePath)))
                         {
@@ -531,9 +527,9 @@ internal class UpdateChecker
         return null;
     }
 
-    private void processHistory(string text, object @params)
+    private void processHistory(string text, object tag)
     {
-        bool autoCheckForUpdate = @params == null;
+        bool autoCheckForUpdate = tag == null;
         try
         {
             if (text.StartsWith(Strings.eju(179), StringComparison.Ordinal))
@@ -1063,24 +1059,24 @@ internal class UpdateChecker
 
     public void SaveGuidList()
     {
-        if (guidFilesToSave == null && keyFile != AppPaths.GuidFilePath())
+        if (guidFilesToSave == null && loadedGuidFile != AppPaths.GuidFilePath())
         {
             guidFilesToSave = new[] { AppPaths.GuidFilePath() };
         }
         if (guidFilesToSave != null)
         {
-            procPerformedInfo(guidFilesToSave);
+            writeGuidFiles(guidFilesToSave);
         }
     }
 
-    private void procPerformedInfo(IEnumerable<string> filesList)
+    private void writeGuidFiles(IEnumerable<string> filesList)
     {
-        if (mHashStrs != null && mHashStrs.Count > 0)
+        if (mSelectedGuids != null && mSelectedGuids.Count > 0)
         {
             MemoryStream guidStream = new MemoryStream();
-            foreach (var hashVal in mHashStrs.Where(item => item.Value).Select(guid => guid.Key.ToByteArray()))
+            foreach (var guidBytes in mSelectedGuids.Where(item => item.Value).Select(guid => guid.Key.ToByteArray()))
             {
-                guidStream.Write(hashVal, 0, hashVal.Length);
+                guidStream.Write(guidBytes, 0, guidBytes.Length);
             }
             var lastWriteTime = new DateTime();
             foreach (string fileName in filesList)
@@ -1089,18 +1085,18 @@ internal class UpdateChecker
                 {
                     try
                     {
-                        string tmpFilename = fileName;
+                        string targetFile = fileName;
                         if (!fileName.EndsWith(mGuidFileName))
                         {
-                            tmpFilename = fileName + mGuidStreamSuffix;
+                            targetFile = fileName + mGuidStreamSuffix;
                         }
-                        var stencilFile = true;
+                        var isNewFile = true;
                         if (File.Exists(fileName))
                         {
                             lastWriteTime = File.GetLastWriteTimeUtc(fileName);
-                            stencilFile = false;
+                            isNewFile = false;
                         }
-                        using (var fileStream = SafeFile.Open(tmpFilename, FileMode.OpenOrCreate,
+                        using (var fileStream = SafeFile.Open(targetFile, FileMode.OpenOrCreate,
                             FileAccess.ReadWrite, FileShare.Read))
                         {
                             if (fileStream.Length > 0)
@@ -1110,7 +1106,7 @@ internal class UpdateChecker
                             guidStream.WriteTo(fileStream);
                         }
                         File.SetLastWriteTimeUtc(fileName, lastWriteTime);
-                        if (stencilFile)
+                        if (isNewFile)
                         {
                             File.SetCreationTimeUtc(fileName, lastWriteTime);
                         }
@@ -1126,14 +1122,14 @@ internal class UpdateChecker
 
     public void LoadGuidsFromFiles(bool fast)
     {
-        var invInfo = new byte[16];
+        var guidBytes = new byte[16];
         foreach (string filename in GetGuidFileLocations())
         {
             if (File.Exists(filename))
             {
                 try
                 {
-                    string tmpPostfix = "";
+                    string streamSuffix = "";
                     if (!filename.EndsWith(mGuidFileName))
                     {
                         List<string> streamNames = GuidFileReader.GetStreamNames(filename);
@@ -1141,28 +1137,28 @@ internal class UpdateChecker
                         {
                             continue;
                         }
-                        tmpPostfix = StringHelpers.EmptyIfNull(streamNames.FirstOrDefault(name => name.EndsWith(mGuidStreamSuffix)));
-                        if (StringHelpers.IsNullOrEmpty(tmpPostfix))
+                        streamSuffix = StringHelpers.EmptyIfNull(streamNames.FirstOrDefault(name => name.EndsWith(mGuidStreamSuffix)));
+                        if (StringHelpers.IsNullOrEmpty(streamSuffix))
                         {
                             continue;
                         }
                     }
-                    using (var fs = SafeFile.Open(filename + tmpPostfix, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var fs = SafeFile.Open(filename + streamSuffix, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        while (fs.Read(invInfo, 0, invInfo.Length) == invInfo.Length)
+                        while (fs.Read(guidBytes, 0, guidBytes.Length) == guidBytes.Length)
                         {
-                            var guid = new Guid(invInfo);
-                            if (mHashStrs == null)
+                            var guid = new Guid(guidBytes);
+                            if (mSelectedGuids == null)
                             {
-                                mHashStrs = new Dictionary<Guid, bool>();
+                                mSelectedGuids = new Dictionary<Guid, bool>();
                             }
-                            mHashStrs[guid] = true;
+                            mSelectedGuids[guid] = true;
                         }
                     }
 
-                    if (fast && mHashStrs != null)
+                    if (fast && mSelectedGuids != null)
                     {
-                        keyFile = filename;
+                        loadedGuidFile = filename;
                         return;
                     }
                 }
@@ -1176,38 +1172,38 @@ internal class UpdateChecker
 
     public IEnumerable<Guid> GetSelectedGuids()
     {
-        if (mHashStrs != null && mHashStrs.Count > 0)
+        if (mSelectedGuids != null && mSelectedGuids.Count > 0)
         {
-            return mHashStrs.Where(item => item.Value).Select(item => item.Key).ToList();
+            return mSelectedGuids.Where(item => item.Value).Select(item => item.Key).ToList();
         }
         return Enumerable.Empty<Guid>();
     }
 
     private IEnumerable<string> GetGuidFileLocations()
     {
-        var tmpPreLocList = new List<string>();
+        var locations = new List<string>();
         try
         {
-            tmpPreLocList.Add(AppPaths.GuidFilePath());
+            locations.Add(AppPaths.GuidFilePath());
 
-            string previouslyPath = AppPath.ToText(Folders.DataFolder);
-            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(202)));
-            tmpPreLocList.AddRange(FileSearch.GetAllFiles(Path.Combine(previouslyPath, AppConstants.GuidListsFolder)));
-            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(203)));
-            tmpPreLocList.AddRange(FileSearch.GetFiles(previouslyPath, Strings.eju(204)));
-            tmpPreLocList.Add(Path.Combine(
+            string dataFolder = AppPath.ToText(Folders.DataFolder);
+            locations.AddRange(FileSearch.GetFiles(dataFolder, Strings.eju(202)));
+            locations.AddRange(FileSearch.GetAllFiles(Path.Combine(dataFolder, AppConstants.GuidListsFolder)));
+            locations.AddRange(FileSearch.GetFiles(dataFolder, Strings.eju(203)));
+            locations.AddRange(FileSearch.GetFiles(dataFolder, Strings.eju(204)));
+            locations.Add(Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 Strings.eju(205)));
-            tmpPreLocList.Add(AppPath.ToText(AppPath.LocalFolder().Combine(mGuidFileName)));
+            locations.Add(AppPath.ToText(AppPath.LocalFolder().Combine(mGuidFileName)));
         }
         catch (Exception ex)
         {
             Logger.Error(Strings.eju(11) + ex.Message + Strings.eju(206));
         }
-        return tmpPreLocList;
+        return locations;
     }
 
-    private void processCommonHistory(string text)
+    private void processGuidList(string text)
     {
         if (text == null)
         {
@@ -1234,11 +1230,11 @@ internal class UpdateChecker
                 }
             }
             bool changed = false;
-            if (hashStrs != null)
+            if (selectedGuids != null)
             {
-                changed = hashStrs.Count != guids.Count || guids.Keys.Any(guid => !hashStrs.ContainsKey(guid));
+                changed = selectedGuids.Count != guids.Count || guids.Keys.Any(guid => !selectedGuids.ContainsKey(guid));
             }
-            hashStrs = guids;
+            selectedGuids = guids;
             if (changed)
             {
                 guidFilesToSave = GetGuidFileLocations();
@@ -1252,14 +1248,14 @@ internal class UpdateChecker
 
     public static string SendErrorReport(string errorReport)
     {
-        var tmpNet = new NameValueCollection
+        var postParams = new NameValueCollection
         {
             { Strings.eju(208), errorReport },
             { Strings.eju(209), CultureInfo.CurrentCulture.ToString() },
             { Strings.eju(210), CultureInfo.CurrentUICulture.ToString() },
         };
 
-        return PostAndDecode(CombineUriString(mServerUrl, mErrorReportPath), tmpNet);
+        return PostAndDecode(CombineUriString(mServerUrl, mErrorReportPath), postParams);
     }
 
     public static bool InitializeLicense()
